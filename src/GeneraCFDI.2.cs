@@ -394,7 +394,7 @@ namespace CYVEVIK
 
             _xml = doc.InnerXml;
 
-            clsObjetos.XSDAdmin xmlElection = new clsObjetos.XSDAdmin();
+            XSDTraductor.clsObjetos.XSDAdmin xmlElection = new XSDTraductor.clsObjetos.XSDAdmin();
             if (xmlElection.Errores.Mensajes.Count > 0)
             {
                 foreach (string strError in xmlElection.Errores.Mensajes)

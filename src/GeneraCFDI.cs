@@ -18,7 +18,6 @@ namespace CYVEVIK
 	using CrystalDecisions.Shared;
 	using System.Data.SqlClient;
 	using XSDTraductor.clsObjetos;
-	using SW;
 	using CFDI_GenCodigo;
 	using System.Runtime.InteropServices;
 
