@@ -375,7 +375,7 @@ namespace CYVEVIK
                 fragmentoDoc.InnerXml = GenerarXML();
 
                 if (_agregadoComplemento)
-                    doc.ReplaceChild(doc.SelectSingleNode("cfdi:Complemento", new XmlNamespaceManager(doc.NameTable)).AppendChild(fragmentoDoc), doc.SelectSingleNode("cfdi:Complemento", new XmlNamespaceManager(doc.NameTable)));
+                    doc.DocumentElement["cfdi:Complemento"].AppendChild(fragmentoDoc);
                 else
                 {
                     XmlNode fragmentoComplemento = doc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", doc.DocumentElement.NamespaceURI.ToString());
