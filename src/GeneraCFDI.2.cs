@@ -10,7 +10,6 @@ using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using CYVEVIK.DalviNia;
 using CrystalDecisions.CrystalReports.Engine;
-using XSDTraductor;
 
 namespace CYVEVIK
 {
