@@ -31,9 +31,10 @@ namespace XSDTraductor.clsObjetos
 				Errores.Mensajes.Add("No se encontró el esquema '" + ubicacion + "'.");
 				return;
 			}
-			_esquemas.ValidationEventHandler += manejador ?? ((s, e) => Errores.Mensajes.Add(e.Message));
+			ValidationEventHandler avisos = manejador ?? ((s, e) => Errores.Mensajes.Add(e.Message));
+			_esquemas.ValidationEventHandler += avisos;
 			using(esquema)
-				_esquemas.Add(XmlSchema.Read(esquema, manejador));
+				_esquemas.Add(XmlSchema.Read(esquema, avisos));
 			if(compilar)
 				_esquemas.Compile();
 		}

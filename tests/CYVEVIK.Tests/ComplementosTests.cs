@@ -192,12 +192,14 @@ namespace CYVEVIK.Tests
             Assert.NotEqual("", cfdi.MensajeError);
         }
 
-        [Fact]
-        public void Un_archivo_que_no_es_certificado_deja_un_error()
+        [Theory]
+        [InlineData("prueba1.key", 503)]
+        [InlineData("vencido.cer", 504)]
+        public void Un_archivo_que_no_es_certificado_o_uno_vencido_deja_un_error(string certificado, int codigo)
         {
-            GeneraCFDI cfdi = Ayuda.Iniciar(Ayuda.Layout, "prueba1.key");
+            GeneraCFDI cfdi = Ayuda.Iniciar(Ayuda.Layout, certificado);
 
-            Assert.Equal(503, cfdi.CodigoError);
+            Assert.Equal(codigo, cfdi.CodigoError);
         }
     }
 }

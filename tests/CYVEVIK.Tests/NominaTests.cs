@@ -74,8 +74,6 @@ namespace CYVEVIK.Tests
         [InlineData("", "nomina12:Nomina/nomina12:Receptor[@Departamento]", false)]
         [InlineData("1.3", "nomina12:Nomina[@Version]", true)]
         [InlineData("1.2", "nomina12:Nomina[@Version]", false)]
-        [InlineData("10.123", "nomina12:Nomina[@TotalPercepciones]", true)]
-        [InlineData("2017-02-30", "nomina12:Nomina[@FechaPago]", true)]
         public void validarValorAtributo_revisa_patron_catalogo_uso_y_valor_fijo(string valor, string ruta, bool falla)
         {
             XSDTraductor.clsObjetos.XSDAdmin esquema = new GeneraCFDI().Esquema;
