@@ -380,7 +380,7 @@ namespace CYVEVIK
                     XmlNode fragmentoComplemento = doc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", doc.DocumentElement.NamespaceURI.ToString());
                     fragmentoComplemento.AppendChild(fragmentoDoc);
                     XmlNode ndImpuesto = doc.GetElementsByTagName("cfdi:Impuestos")[0];
-                    doc.DocumentElement.AppendChild(fragmentoComplemento);
+                    doc.DocumentElement.InsertBefore(fragmentoComplemento, doc.DocumentElement["cfdi:Addenda"]);
                 }
 
                 if (Esquema.Errores.Mensajes.Count > 0)

@@ -17,13 +17,17 @@ namespace CYVEVIK.Tests
             "<cfdi:Complemento><otro:Dato B=\"2\" A=\"1\"/><tfd:TimbreFiscalDigital UUID=\"U\"/></cfdi:Complemento><cfdi:Addenda><Dato Valor=\"no\"/></cfdi:Addenda></cfdi:Comprobante>";
 
         [Fact]
-        public void GeneraXML_sella_la_nomina_y_el_sello_se_verifica()
+        public void GeneraXML_sella_la_nomina_y_el_sello_se_verifica_con_el_Complemento_antes_de_la_Addenda()
         {
-            GeneraCFDI cfdi = Ayuda.Sellado();
+            GeneraCFDI cfdi = Ayuda.Iniciar();
+            Ayuda.AgregarNomina(cfdi);
+            cfdi.AgregaInfoNomina("Quincena 1");
+            cfdi.GeneraXML(Ayuda.Datos("prueba1.key"), Ayuda.Clave);
 
             Assert.Equal("", cfdi.MensajeError);
             Assert.StartsWith("||3.3|N|1|2017-01-15T12:00:00|99|30001000000500003416|1000.00|0.00|MXN|1000.00|N|PUE|06600|AAA010101AAA|EMPRESA PRUEBA|601|PEPJ800101AB1|JUAN PEREZ|P01|84111505|1|ACT|Pago de nómina|1000.00|1000.00|0.00|1.2|O|2017-01-15|2017-01-01|2017-01-15|15|1000.00|B5510768108|PEPJ800101HDFRRN09|", cfdi.CadenaOriginal);
             Assert.True(Ayuda.SelloValido(cfdi.XML, cfdi.CadenaOriginal, "prueba1.cer"));
+            Assert.Matches("</cfdi:Complemento><cfdi:Addenda><DalneBex><InfoNomina Descripcion=\"Quincena 1\" ?/></DalneBex></cfdi:Addenda></cfdi:Comprobante>$", cfdi.XML);
         }
 
         [Fact]
