@@ -11,6 +11,8 @@ namespace CYVEVIK {
             XmlNodeList nodesRegimenFiscal = nodeEmi.SelectNodes("cfdi:RegimenFiscal", this.cfdiNS);
             if (nodesRegimenFiscal.Count != 1)
                 RaiseSampleEvent(23);
+            if (nodesRegimenFiscal.Count == 0)
+                return;
             if (!this.catRegimenFiscal(nodesRegimenFiscal[0].Attributes["Regimen"].Value))
                 RaiseSampleEvent(24);
             // Only a 12- or 13-character RfcEmisor gets the second catalogue check, and RfcEmisor

@@ -163,6 +163,7 @@ namespace CYVEVIK
                 case "DatosEnajenante":
                 case "DatosUnEnajenante":
                 case "DatosAdquiriente":
+                case "DatosUnAdquiriente":
                     abiertos = 2;
                     break;
                 case "DatosEnajenanteCopSC":

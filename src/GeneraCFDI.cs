@@ -207,8 +207,8 @@ namespace CYVEVIK
 				ListaNominaPercepcionesPercepcion[item.Key].HorasExtra = DiccionarioNominaPercepcionesPercepcionHorasExtra[item.Key].ToArray();
 			}
 
-			// SubContratacion, OtrosPagos and Incapacidades are always assigned. They become empty
-			// arrays when nothing was added.
+			// SubContratacion is always assigned and becomes an empty array when nothing was added.
+			// OtrosPagos and Incapacidades are only assigned when at least one item was added.
 			Nomina.Receptor.SubContratacion = ListaNominaReceptorSubContratacion.ToArray();
 
 			// The Percepcion array is only assigned when the Percepciones node exists and at least
@@ -219,8 +219,10 @@ namespace CYVEVIK
 			if(Nomina.Deducciones != null && ListaNominaDeduccionesDeduccion.Count > 0)
 				Nomina.Deducciones.Deduccion = ListaNominaDeduccionesDeduccion.ToArray();
 
-			Nomina.OtrosPagos = ListaNominaOtroPago.ToArray();
-			Nomina.Incapacidades = ListaNominaIncapacidad.ToArray();
+			if(ListaNominaOtroPago.Count > 0)
+				Nomina.OtrosPagos = ListaNominaOtroPago.ToArray();
+			if(ListaNominaIncapacidad.Count > 0)
+				Nomina.Incapacidades = ListaNominaIncapacidad.ToArray();
 
 			// Serialización del nodo Nomina	
 			XmlSerializer serializadorNomina = new XmlSerializer(typeof(Nomina));

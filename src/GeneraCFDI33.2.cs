@@ -211,7 +211,7 @@ namespace CYVEVIK
             {
                 if (folio != "")
                 {
-                    string patron = "[0-9]{16}";
+                    string patron = "^[0-9]{16}$";
                     Regex r = new Regex(patron);
                     if (!r.IsMatch(folio))
                     {
@@ -423,7 +423,7 @@ namespace CYVEVIK
                         // With the "yyyy-MM-ddK" format, an input with no zone gives a date alone.
                         // An input carrying an offset parses as local time, and K then appends the
                         // local offset in "+hh:mm" or "-hh:mm" form.
-                        _xmlWrite.WriteNmToken(fecha.ToString("yyyy-MM-ddK"));
+                        _xmlWrite.WriteValue(fecha.ToString("yyyy-MM-ddK"));
                         _xmlWrite.WriteEndElement();
                     }
                     _xmlWrite.WriteEndElement();

@@ -579,7 +579,7 @@ namespace CYVEVIK
             _xmlWrite.WriteAttributeString("RFC", rfc);
             if (curp.Trim() != "") _xmlWrite.WriteAttributeString("CURP", curp);
             _xmlWrite.WriteEndElement();
-
+            _nodoAnterior = "DatosUnAdquiriente";
 
         }
         public void agregarDatosAdquirienteCopSC(string nombre, string apellidoPaterno, string apellidoMaterno, string rfc, string curp, double porcentaje)

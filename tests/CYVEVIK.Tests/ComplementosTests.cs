@@ -107,7 +107,7 @@ namespace CYVEVIK.Tests
             cfdi.agregarDetallista("", "", "AMC8.1", "ORIGINAL");
             cfdi.agregarRequestForPaymentIdentification("INVOICE");
             cfdi.agregarSpecialInstruction("AAB", "Texto");
-            cfdi.agregarOrderIdentification("ON", "123", "2017-01-10");
+            cfdi.agregarOrderIdentification("ON", "123", "2017-01-10T12:00:00-06:00");
             cfdi.agregarAdditionalInformation("ON", "456");
             cfdi.agregarDeliveryNote("789", "2017-01-10");
             cfdi.agregarBuyer("1234567890123", "Compras");
@@ -122,6 +122,7 @@ namespace CYVEVIK.Tests
             Assert.Equal(new[] { "requestForPaymentIdentification", "specialInstruction", "orderIdentification", "AdditionalInformation", "DeliveryNote", "buyer", "seller", "shipTo", "InvoiceCreator", "Customs", "currency", "paymentTerms" },
                 Nodos(doc, "cfdi:Complemento/detallista:detallista/*").Cast<XmlNode>().Select(n => n.LocalName));
             Assert.Equal("1234567890123", Nodos(doc, "cfdi:Complemento/detallista:detallista/detallista:buyer/detallista:gln")[0].InnerText);
+            Assert.StartsWith("2017-01-10", Nodos(doc, "cfdi:Complemento/detallista:detallista/detallista:orderIdentification/detallista:ReferenceDate")[0].InnerText);
         }
 
         [Fact]

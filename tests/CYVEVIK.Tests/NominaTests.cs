@@ -37,7 +37,7 @@ namespace CYVEVIK.Tests
             XmlElement nomina = dos.DocumentElement["nomina12:Nomina"];
             Assert.Equal("http://www.sat.gob.mx/nomina12", nomina.NamespaceURI);
             Assert.Equal("http://www.sat.gob.mx/nomina12 http://www.sat.gob.mx/sitio_internet/cfd/nomina/nomina12.xsd", nomina.GetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance"));
-            Assert.Equal(new[] { "Emisor", "Receptor", "Percepciones" }, nomina.ChildNodes.Cast<XmlNode>().Select(n => n.LocalName).Take(3));
+            Assert.Equal(new[] { "Emisor", "Receptor", "Percepciones" }, nomina.ChildNodes.Cast<XmlNode>().Select(n => n.LocalName));
             Assert.Contains("Version=\"1.2\" TipoNomina=\"O\" FechaPago=\"2017-01-15\" FechaInicialPago=\"2017-01-01\" FechaFinalPago=\"2017-01-15\" NumDiasPagados=\"15\" TotalPercepciones=\"1500.00\"", texto);
             Assert.Contains("<nomina12:Emisor RegistroPatronal=\"B5510768108\" RfcPatronOrigen=\"AAA010101AAA\"><nomina12:EntidadSNCF OrigenRecurso=\"IM\" MontoRecursoPropio=\"100.00\" /></nomina12:Emisor>", texto);
             Assert.Contains("<nomina12:Receptor Curp=\"PEPJ800101HDFRRN09\" NumSeguridadSocial=\"12345678901\" FechaInicioRelLaboral=\"2016-01-01\" Antigüedad=\"P54W\" TipoContrato=\"01\" Sindicalizado=\"Sí\" TipoJornada=\"01\" TipoRegimen=\"02\" NumEmpleado=\"120\" RiesgoPuesto=\"1\" PeriodicidadPago=\"04\" Banco=\"002\" CuentaBancaria=\"1234567890\" SalarioDiarioIntegrado=\"200.00\" ClaveEntFed=\"JAL\"><nomina12:SubContratacion RfcLabora=\"BBB010101BB1\" PorcentajeTiempo=\"60\" /><nomina12:SubContratacion RfcLabora=\"CCC010101CC2\" PorcentajeTiempo=\"40\" /></nomina12:Receptor>", texto);

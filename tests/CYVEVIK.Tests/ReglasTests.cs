@@ -103,6 +103,7 @@ namespace CYVEVIK.Tests
 
             Assert.Equal(new[] { 29 }, Reglas(xml));
             Assert.Equal(new[] { 24, 25, 29 }, Reglas(xml.Replace("Regimen=\"601\"", "Regimen=\"699\"")));
+            Assert.Equal(new[] { 23, 29 }, Reglas(xml.Replace("<cfdi:RegimenFiscal Regimen=\"601\" />", "")));
         }
     }
 }
