@@ -10,21 +10,21 @@ namespace CYVEVIK {
             int id = 14;
             XmlNodeList nodesRegimenFiscal = nodeEmi.SelectNodes("cfdi:RegimenFiscal", this.cfdiNS);
             if (nodesRegimenFiscal.Count != 1)
-                RaiseSampleEvent(23);
+                ReportarRegla(23);
             if (nodesRegimenFiscal.Count == 0)
                 return;
             if (!this.catRegimenFiscal(nodesRegimenFiscal[0].Attributes["Regimen"].Value))
-                RaiseSampleEvent(24);
+                ReportarRegla(24);
             // Only a 12- or 13-character RfcEmisor gets the second catalogue check, and RfcEmisor
             // must already be set. A 12-character RFC goes to catRegimenFiscalPerMoral and a
             // 13-character one to catRegimenFiscalPerFisica.
             if (this.RfcEmisor.Length == 12) {
                 if (!this.catRegimenFiscalPerMoral(nodesRegimenFiscal[0].Attributes["Regimen"].Value))
-                    RaiseSampleEvent(25);
+                    ReportarRegla(25);
             }
             if (this.RfcEmisor.Length == 13) {
                 if (!this.catRegimenFiscalPerFisica(nodesRegimenFiscal[0].Attributes["Regimen"].Value))
-                    RaiseSampleEvent(26);
+                    ReportarRegla(26);
             }
         }
 
@@ -32,18 +32,18 @@ namespace CYVEVIK {
             int id = 15;
             this.RfcReceptor = nodeRec.Attributes["rfc"].Value;
             if (RfcReceptor.Length != 13)
-                RaiseSampleEvent(27);
+                ReportarRegla(27);
 
-            leyendaRfcReceptor = ConsulstaRFCInscrito(RfcReceptor);
-            // Contains is a substring test on whatever text ConsulstaRFCInscrito returns.
+            leyendaRfcReceptor = ConsultaRFCInscrito(RfcReceptor);
+            // Contains is a substring test on whatever text ConsultaRFCInscrito returns.
             if (!leyendaRfcReceptor.Contains("Inscrito"))
-                RaiseSampleEvent(28);
+                ReportarRegla(28);
         }
 
         private void cfdi_32_ReceptorDom() {
             int id = 16;
             if (nodeRec.SelectSingleNode("cfdi:Domicilio", this.cfdiNS) != null)
-                RaiseSampleEvent(29);
+                ReportarRegla(29);
         }
 
         private void cfdi_32_Conceptos() {
@@ -53,27 +53,27 @@ namespace CYVEVIK {
             // well. The receipt must have exactly one concept and that concept must have no
             // children.
             if (nodeConceptos.ChildNodes.Count != 1)
-                RaiseSampleEvent(30);
+                ReportarRegla(30);
 
             XmlNode nodeConcepto = nodeConceptos.FirstChild;
             if (nodeConcepto.ChildNodes.Count > 0)
-                RaiseSampleEvent(30);
+                ReportarRegla(30);
 
             if (nodeConcepto.Attributes["noIdentificacion"] != null)
-                RaiseSampleEvent(31);
+                ReportarRegla(31);
             // The quantity is compared as text, so "1.00" does not count as "1".
             if (nodeConcepto.Attributes["cantidad"].Value != "1")
-                RaiseSampleEvent(32);
+                ReportarRegla(32);
             if (nodeConcepto.Attributes["unidad"].Value != "ACT")
-                RaiseSampleEvent(33);
+                ReportarRegla(33);
             if (nodeConcepto.Attributes["descripcion"].Value != "Pago de nómina")
-                RaiseSampleEvent(34);
+                ReportarRegla(34);
             // The 3.2 concept amounts must equal perceptions plus other payments.
             // decTotalPercepciones and decTotalOtrosPagos must be set before this runs.
             if (Convert.ToDecimal(nodeConcepto.Attributes["valorUnitario"].Value) != decTotalPercepciones + decTotalOtrosPagos)
-                RaiseSampleEvent(35);
+                ReportarRegla(35);
             if (Convert.ToDecimal(nodeConcepto.Attributes["importe"].Value) != decTotalPercepciones + decTotalOtrosPagos)
-                RaiseSampleEvent(36);
+                ReportarRegla(36);
         }
 
         private void cfdi_32_Impuestos() {
@@ -82,31 +82,31 @@ namespace CYVEVIK {
             // In 3.2 the Impuestos element must be present but empty: no child nodes and no
             // attributes.
             if (nodeImpuestos == null)
-                RaiseSampleEvent(37);
+                ReportarRegla(37);
             else {
                 if (nodeImpuestos.ChildNodes.Count > 0)
-                    RaiseSampleEvent(37);
+                    ReportarRegla(37);
             }
             if (nodeImpuestos != null && nodeImpuestos.Attributes.Count > 0)
-                RaiseSampleEvent(37);
+                ReportarRegla(37);
         } // CFDI 3.2
 
         private void cfdi_33_Moneda() {
             int id = 19;
             if (cfdi.Attributes["Moneda"].Value != "MXN")
-                RaiseSampleEvent(38);
+                ReportarRegla(38);
         }
 
         private void cfdi_33_FormaPago() {
             int id = 20;
             if (cfdi.Attributes["FormaPago"].Value != "99")
-                RaiseSampleEvent(39);
+                ReportarRegla(39);
         }
 
         private void cfdi_33_TipoDeComprobante() {
             int id = 21;
             if (cfdi.Attributes["TipoDeComprobante"].Value != "N")
-                RaiseSampleEvent(40);
+                ReportarRegla(40);
         }
 
         private void cfdi_33_EmisorRFC() {
@@ -115,57 +115,57 @@ namespace CYVEVIK {
             // nom_EmisorCurp, nom_EmisorEntidadSNCF and nom_ReceptorSubContratacion read later, so
             // it must run before them.
             RfcEmisor = nodeEmi.Attributes["Rfc"].Value;
-            leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
+            leyendaRfcEmisor = ConsultaRFCInscrito(RfcEmisor);
         }
 
         private void cfdi_33_ReceptorRFC() {
             int id = 23;
             RfcReceptor = nodeRec.Attributes["Rfc"].Value;
             if (RfcReceptor.Length != 13)
-                RaiseSampleEvent(43);
+                ReportarRegla(43);
 
-            leyendaRfcReceptor = ConsulstaRFCInscrito(RfcReceptor);
+            leyendaRfcReceptor = ConsultaRFCInscrito(RfcReceptor);
             if (!leyendaRfcReceptor.Contains("Inscrito"))
-                RaiseSampleEvent(44);
+                ReportarRegla(44);
         }
 
         private void cfdi_33_Conceptos() {
             int id = 24;
             XmlNode nodeConceptos = cfdi.SelectSingleNode("cfdi:Conceptos", this.cfdiNS);
             if (nodeConceptos.ChildNodes.Count > 1)
-                RaiseSampleEvent(45);
+                ReportarRegla(45);
 
             XmlNode nodeConcepto = nodeConceptos.FirstChild;
             if (nodeConcepto.ChildNodes.Count > 0)
-                RaiseSampleEvent(45);
+                ReportarRegla(45);
 
             if (nodeConcepto.Attributes["ClaveProdServ"] == null || nodeConcepto.Attributes["ClaveProdServ"].Value != "84111505")
-                RaiseSampleEvent(46);
+                ReportarRegla(46);
             if (nodeConcepto.Attributes["NoIdentificacion"] != null)
-                RaiseSampleEvent(47);
+                ReportarRegla(47);
             if (nodeConcepto.Attributes["Cantidad"].Value != "1")
-                RaiseSampleEvent(48);
+                ReportarRegla(48);
             if (nodeConcepto.Attributes["ClaveUnidad"] == null || nodeConcepto.Attributes["ClaveUnidad"].Value != "ACT")
-                RaiseSampleEvent(49);
+                ReportarRegla(49);
             if (nodeConcepto.Attributes["Unidad"] != null)
-                RaiseSampleEvent(50);
+                ReportarRegla(50);
             if (nodeConcepto.Attributes["Descripcion"].Value != "Pago de nómina")
-                RaiseSampleEvent(51);
+                ReportarRegla(51);
             // The single concept carries the gross amount, perceptions plus other payments.
             // Example: 10000 + 500 gives ValorUnitario and Importe of 10500. Deductions go in
             // Descuento below.
             if (Convert.ToDecimal(nodeConcepto.Attributes["ValorUnitario"].Value) != decTotalPercepciones + decTotalOtrosPagos)
-                RaiseSampleEvent(52);
+                ReportarRegla(52);
             if (Convert.ToDecimal(nodeConcepto.Attributes["Importe"].Value) != decTotalPercepciones + decTotalOtrosPagos)
-                RaiseSampleEvent(53);
+                ReportarRegla(53);
             // Descuento must equal the total deductions. It may be left out only when deductions
             // are zero. Example: deductions of 1500 require Descuento="1500".
             if (nodeConcepto.Attributes["Descuento"] != null) {
                 if (Convert.ToDecimal(nodeConcepto.Attributes["Descuento"].Value) != decTotalDeducciones)
-                    RaiseSampleEvent(54);
+                    ReportarRegla(54);
             }
             else if (decTotalDeducciones > 0)
-                RaiseSampleEvent(54);
+                ReportarRegla(54);
         }
 
         private void cfdi_33_Impuestos() {
@@ -173,7 +173,7 @@ namespace CYVEVIK {
             XmlNode nodeImpuestos = cfdi.SelectSingleNode("cfdi:Impuestos", this.cfdiNS);
             // In 3.3 any Impuestos element raises 55.
             if (nodeImpuestos != null)
-                RaiseSampleEvent(55);
+                ReportarRegla(55);
         }
 
         private void nom_Nomina() {
@@ -181,12 +181,12 @@ namespace CYVEVIK {
             // A missing Version raises the same event as a wrong one.
             if (nodeNomina.Attributes["Version"] != null) {
                 if (nodeNomina.Attributes["Version"].Value != "1.2")
-                    RaiseSampleEvent(135);
+                    ReportarRegla(135);
             } else
-                RaiseSampleEvent(135);
+                ReportarRegla(135);
             // At least one of TotalPercepciones or TotalOtrosPagos must be present.
             if (nodeNomina.Attributes["TotalPercepciones"] == null && nodeNomina.Attributes["TotalOtrosPagos"] == null)
-                RaiseSampleEvent(57);
+                ReportarRegla(57);
 
             if (nodesComple.Count > 1) {
                 // This complement's own node is in nodesComple and always matches itself, so a
@@ -194,13 +194,13 @@ namespace CYVEVIK {
                 var CountFechaInicialPago = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaInicialPago"].Value == nodeNomina.Attributes["FechaInicialPago"].Value).Count();
                 var CountFechaFinalPago = nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.Attributes["FechaFinalPago"].Value == nodeNomina.Attributes["FechaFinalPago"].Value).Count();
                 if (CountFechaInicialPago > 1 || CountFechaFinalPago > 1)
-                    RaiseSampleEvent(135);
+                    ReportarRegla(135);
 
                 // The count equals nodesComple.Count only when every complement has the same
                 // receptor Curp as this one.
                 if (nodesComple.Cast<XmlNode>().Where(nod => nod != null && nod.SelectSingleNode("nomina12:Receptor", this.cfdiNS).Attributes["Curp"].Value
                     == nodeNomina.SelectSingleNode("nomina12:Receptor", this.cfdiNS).Attributes["Curp"].Value).Count() != nodesComple.Count) {
-                    RaiseSampleEvent(135);
+                    ReportarRegla(135);
                 }
             }
         }
@@ -210,13 +210,13 @@ namespace CYVEVIK {
             XmlAttribute attTipoNomina = nodeNomina.Attributes["TipoNomina"];
 
             if (!this.catTipoNomina(attTipoNomina.Value))
-                RaiseSampleEvent(58);
+                ReportarRegla(58);
             // Ordinary payroll (O) needs a PeriodicidadPago matching 0[1-9]. Extraordinary payroll
             // (E) needs exactly 99.
             if (attTipoNomina.Value == "O" && !RegexValido(nodeNomRec.Attributes["PeriodicidadPago"].Value, "0[1-9]"))
-                RaiseSampleEvent(59);
+                ReportarRegla(59);
             if (attTipoNomina.Value == "E" && nodeNomRec.Attributes["PeriodicidadPago"].Value != "99")
-                RaiseSampleEvent(60);
+                ReportarRegla(60);
         }
 
         private void nom_FechaPago() {
@@ -224,7 +224,7 @@ namespace CYVEVIK {
             // The dates are compared as text. This gives chronological order only for fixed-width
             // yyyy-MM-dd values.
             if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
-                RaiseSampleEvent(61);
+                ReportarRegla(61);
         }
 
         private void nom_TotalPercepciones() {
@@ -250,15 +250,15 @@ namespace CYVEVIK {
                 if (nodeNomina.Attributes["TotalPercepciones"] != null)
                     TotalPercepciones = Convert.ToDecimal(nodeNomina.Attributes["TotalPercepciones"].Value);
                 else
-                    RaiseSampleEvent(63);
+                    ReportarRegla(63);
 
                 // Example: TotalSueldos 8000, separation 0, pension 2000 requires
                 // TotalPercepciones 10000.
                 if (TotalPercepciones != TotalSueldos + TotalSeparacionIndemnizacion + TotalJubilacionPensionRetiro)
-                    RaiseSampleEvent(63);
+                    ReportarRegla(63);
             } else {
                 if (nodeNomina.Attributes["TotalPercepciones"] != null)
-                    RaiseSampleEvent(62);
+                    ReportarRegla(62);
             }
 
         }
@@ -280,15 +280,15 @@ namespace CYVEVIK {
                 if (nodeNomina.Attributes["TotalDeducciones"] != null)
                     TotalDeducciones = Convert.ToDecimal(nodeNomina.Attributes["TotalDeducciones"].Value);
                 else
-                    RaiseSampleEvent(65);
+                    ReportarRegla(65);
 
                 // The total deductions must equal other deductions plus taxes withheld. Example:
                 // 300 + 1200 = 1500.
                 if (TotalDeducciones != TotalOtrasDeducciones + totalImpuestosRetenidos)
-                    RaiseSampleEvent(65);
+                    ReportarRegla(65);
             } else {
                 if (nodeNomina.Attributes["TotalDeducciones"] != null)
-                    RaiseSampleEvent(64);
+                    ReportarRegla(64);
             }
         }
         
@@ -308,16 +308,16 @@ namespace CYVEVIK {
                     totalOtrosPagos = Convert.ToDecimal(nodeNomina.Attributes["TotalOtrosPagos"].Value);
 
                 if (totalOtrosPagos != importesTotalOtrosPagos)
-                    RaiseSampleEvent(66);
+                    ReportarRegla(66);
             }
         }
 
         private void nom_EmisorRFC() {
             int id = 32;
             if (nodeNomEmi.Attributes["RfcPatronOrigen"] != null) {
-                string leyendaRfcPatronOrigen = ConsulstaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
+                string leyendaRfcPatronOrigen = ConsultaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
                 if (!leyendaRfcPatronOrigen.Contains("Inscrito"))
-                    RaiseSampleEvent(67);
+                    ReportarRegla(67);
             }
         }
 
@@ -328,19 +328,19 @@ namespace CYVEVIK {
                     // A Curp is rejected for a 12-character RFC and required for a 13-character
                     // one. Each invoice version raises its own event numbers.
                     if (RfcEmisor.Length == 12)
-                        RaiseSampleEvent(18);
+                        ReportarRegla(18);
                 } else {
                     if (RfcEmisor.Length == 13)
-                        RaiseSampleEvent(19);
+                        ReportarRegla(19);
                 }
             }
             if (this.VersionCFDI == "3.3") {
                 if (nodeNomEmi.Attributes["Curp"] != null) {
                     if (RfcEmisor.Length == 12)
-                        RaiseSampleEvent(41);
+                        ReportarRegla(41);
                 } else {
                     if (RfcEmisor.Length == 13)
-                        RaiseSampleEvent(42);
+                        ReportarRegla(42);
                 }
             }
         }
@@ -350,25 +350,25 @@ namespace CYVEVIK {
             // Contract types 01 to 08 require RegistroPatronal and all other types forbid it.
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "0[1-8]")) {
                 if (nodeNomEmi.Attributes["RegistroPatronal"] == null)
-                    RaiseSampleEvent(68);
+                    ReportarRegla(68);
             }
             else {
                 if (nodeNomEmi.Attributes["RegistroPatronal"] != null)
-                    RaiseSampleEvent(69);
+                    ReportarRegla(69);
             }
             // Once RegistroPatronal is present, all five of these receptor attributes are
             // required.
             if (nodeNomEmi.Attributes["RegistroPatronal"] != null) {
                 if (nodeNomRec.Attributes["NumSeguridadSocial"] == null)
-                    RaiseSampleEvent(70);
+                    ReportarRegla(70);
                 if (nodeNomRec.Attributes["FechaInicioRelLaboral"] == null)
-                    RaiseSampleEvent(71);
+                    ReportarRegla(71);
                 if (nodeNomRec.Attributes["Antigüedad"] == null)
-                    RaiseSampleEvent(72);
+                    ReportarRegla(72);
                 if (nodeNomRec.Attributes["RiesgoPuesto"] == null)
-                    RaiseSampleEvent(73);
+                    ReportarRegla(73);
                 if (nodeNomRec.Attributes["SalarioDiarioIntegrado"] == null)
-                    RaiseSampleEvent(74);
+                    ReportarRegla(74);
             }
         }
 
@@ -377,9 +377,9 @@ namespace CYVEVIK {
             // The presence of the EntidadSNCF element must follow the marker in the emisor legend.
             // Each spelling must stay as written to match its own source.
             if (leyendaRfcEmisor != null && leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", this.cfdiNS) == null)
-                RaiseSampleEvent(75);
+                ReportarRegla(75);
             if (!leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", this.cfdiNS) != null)
-                RaiseSampleEvent(76);
+                ReportarRegla(76);
         }
 
         private void nom_EmisorOrigenRecurso() {
@@ -388,12 +388,12 @@ namespace CYVEVIK {
             if (nodeEntidadSNCF != null) {
                 XmlAttribute attOrigenRecurso = nodeEntidadSNCF.Attributes["OrigenRecurso"];
                 if (!this.catOrigenRecurso(attOrigenRecurso.Value))
-                    RaiseSampleEvent(77);
+                    ReportarRegla(77);
                 // Origin IM requires MontoRecursoPropio, and every other origin forbids it.
                 if (attOrigenRecurso.Value == "IM" && nodeEntidadSNCF.Attributes["MontoRecursoPropio"] == null)
-                    RaiseSampleEvent(78);
+                    ReportarRegla(78);
                 if (attOrigenRecurso.Value != "IM" && nodeEntidadSNCF.Attributes["MontoRecursoPropio"] != null)
-                    RaiseSampleEvent(79);
+                    ReportarRegla(79);
             }
         }
 
@@ -408,7 +408,7 @@ namespace CYVEVIK {
                     // The own-resource amount must be strictly below gross pay. Example: with
                     // 10000 + 500, an amount of 10500 raises 80 and 10499.99 passes.
                     if (MontoRecursoPropio >= decTotalOtrosPagos + decTotalPercepciones)
-                        RaiseSampleEvent(80);
+                        ReportarRegla(80);
                 }
             }
         }
@@ -416,14 +416,14 @@ namespace CYVEVIK {
         private void nom_ReceptorTipoContrato() {
             int id = 38;
             if (!this.catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value))
-                RaiseSampleEvent(81);
+                ReportarRegla(81);
         }
 
         private void nom_ReceptorTipoJornada() {
             int id = 39;
             if (nodeNomRec.Attributes["TipoJornada"] != null) {
                 if (!this.catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value))
-                    RaiseSampleEvent(82);
+                    ReportarRegla(82);
             }
         }
 
@@ -431,7 +431,7 @@ namespace CYVEVIK {
             int id = 40;
             if (nodeNomRec.Attributes["FechaInicioRelLaboral"] != null)
                 if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
-                    RaiseSampleEvent(83);
+                    ReportarRegla(83);
         }
 
         private void nom_ReceptorAntigüedad() {
@@ -455,7 +455,7 @@ namespace CYVEVIK {
                     // so P2W passes and P3W raises 84.
                     double days = (FechaFinalPago - FechaInicioRelLaboral).TotalDays + 1;
                     if (Convert.ToDouble(Antigüedad.Replace("W", "")) > Math.Floor(days / 7))
-                        RaiseSampleEvent(84);
+                        ReportarRegla(84);
                 } else {
                     int _day = 0, _month = 0, _year = 0;
                     // Regex.Match returns an empty Value when there is no match, so a missing part
@@ -477,7 +477,7 @@ namespace CYVEVIK {
                     // other final date raises 85.
                     var fechaCalculada = FechaInicioRelLaboral.AddYears(_year).AddMonths(_month).AddDays(_day - 1);
                     if (fechaCalculada != FechaFinalPago)
-                        RaiseSampleEvent(85);
+                        ReportarRegla(85);
                 }
             }
         }
@@ -486,32 +486,32 @@ namespace CYVEVIK {
             int id = 42;
             XmlAttribute attTipoRegimen = nodeNomRec.Attributes["TipoRegimen"];
             if (!this.catTipoRegimen(attTipoRegimen.Value))
-                RaiseSampleEvent(86);
+                ReportarRegla(86);
             // Contract types 01 to 08 need regime 02 to 04. Contract type 09 and above need regime
             // 05 to 99.
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "0[1-8]") && !RegexValido(attTipoRegimen.Value, "0[2-4]"))
-                RaiseSampleEvent(87);
+                ReportarRegla(87);
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "09|[1-9][0-9]") && !RegexValido(attTipoRegimen.Value, "0[5-9]|[1-9][0-9]"))
-                RaiseSampleEvent(88);
+                ReportarRegla(88);
         }
 
         private void nom_ReceptorRiesgoPuesto() {
             int id = 43;
             if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !this.catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value))
-                RaiseSampleEvent(89);
+                ReportarRegla(89);
         }
 
         private void nom_ReceptorPeriodicidadPago() {
             int id = 44;
             if (!this.catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value))
-                RaiseSampleEvent(90);
+                ReportarRegla(90);
         }
 
         private void nom_ReceptorBanco() {
             int id = 45;
             if (nodeNomRec.Attributes["Banco"] != null) {
                 if (!this.catBanco(nodeNomRec.Attributes["Banco"].Value))
-                    RaiseSampleEvent(91);
+                    ReportarRegla(91);
             }
         }
 
@@ -529,15 +529,15 @@ namespace CYVEVIK {
                     case 18:
                         if (attCuentaBancaria.Value.Length == 18) {
                             if (nodeNomRec.Attributes["Banco"] != null)
-                                RaiseSampleEvent(93);
+                                ReportarRegla(93);
                             if (!VerificarDigitoControlCLABE(attCuentaBancaria.Value))
-                                RaiseSampleEvent(94);
+                                ReportarRegla(94);
 
                         } else if (nodeNomRec.Attributes["Banco"] == null)
-                            RaiseSampleEvent(95);
+                            ReportarRegla(95);
                         break;
                     default:
-                        RaiseSampleEvent(92);
+                        ReportarRegla(92);
                         break;
 
                 }
@@ -548,7 +548,7 @@ namespace CYVEVIK {
             int id = 47;
             // ClaveEntFed is looked up among the states of country MEX.
             if (!this.catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX"))
-                RaiseSampleEvent(96);
+                ReportarRegla(96);
         }
 
         private void nom_ReceptorSubContratacion() {
@@ -558,18 +558,18 @@ namespace CYVEVIK {
             // required.
             if (leyendaRfcEmisor.Contains("Subcontratacion")) {
                 if (nodesSubContratacion.Count == 0)
-                    RaiseSampleEvent(20);
+                    ReportarRegla(20);
             }
             if (nodesSubContratacion.Count > 0) {
                 decimal porcentajeTiempo = default;
                 foreach (XmlNode nodeSubContratacion in nodesSubContratacion) {
-                    if (!ConsulstaRFCInscrito(nodeSubContratacion.Attributes["RfcLabora"].Value).Contains("Inscrito"))
-                        RaiseSampleEvent(97);
+                    if (!ConsultaRFCInscrito(nodeSubContratacion.Attributes["RfcLabora"].Value).Contains("Inscrito"))
+                        ReportarRegla(97);
                     porcentajeTiempo += Convert.ToDecimal(nodeSubContratacion.Attributes["PorcentajeTiempo"].Value);
                 }
                 // Decimal equality is exact: 60 + 40 passes, but 33.33 × 3 = 99.99 raises 98.
                 if (porcentajeTiempo != 100)
-                    RaiseSampleEvent(98);
+                    ReportarRegla(98);
             }
         }
 
@@ -588,7 +588,7 @@ namespace CYVEVIK {
                 // The three group totals must equal taxed plus exempt. Example: 8000 + 0 + 2000 =
                 // 7000 + 3000.
                 if (decTotalSueldos + decTotalSeparacionIndemnizacion + decTotalJubilacionPensionRetiro != decTotalGravado + decTotalExento)
-                    RaiseSampleEvent(99);
+                    ReportarRegla(99);
 
                 string tipoPercepcion = "";
                 decimal importeGravado, importeExento;
@@ -598,9 +598,9 @@ namespace CYVEVIK {
                     importeExento = Convert.ToDecimal(nodePercepcion.Attributes["ImporteExento"].Value);
                     // A perception with both amounts zero raises 105.
                     if (importeGravado + importeExento == 0)
-                        RaiseSampleEvent(105);
+                        ReportarRegla(105);
                     if (!this.catTipoPercepcion(tipoPercepcion))
-                        RaiseSampleEvent(106);
+                        ReportarRegla(106);
                 }
             }
         }
@@ -627,9 +627,9 @@ namespace CYVEVIK {
                 // decTotalSueldos is read by nom_LeerTotalesPercepciones, so that method must run
                 // first. If TotalSueldos is absent the field keeps whatever it held before.
                 if (decTotalSueldos != sumGravadaYExenta)
-                    RaiseSampleEvent(100);
+                    ReportarRegla(100);
                 if (nodeNomPer.Attributes["TotalSueldos"] == null)
-                    RaiseSampleEvent(107);
+                    ReportarRegla(107);
             }
         }
 
@@ -651,11 +651,11 @@ namespace CYVEVIK {
                 // attribute and the SeparacionIndemnizacion node. Each one missing raises 108, so
                 // 108 can be raised twice.
                 if (decTotalSeparacionIndemnizacion != sumGravadaYExenta)
-                    RaiseSampleEvent(101);
+                    ReportarRegla(101);
                 if (nodeNomPer.Attributes["TotalSeparacionIndemnizacion"] == null)
-                    RaiseSampleEvent(108);
+                    ReportarRegla(108);
                 if (nodeSeparacionIndemnizacion == null)
-                    RaiseSampleEvent(108);
+                    ReportarRegla(108);
             }
         }
 
@@ -673,25 +673,25 @@ namespace CYVEVIK {
                 .Sum();
 
                 if (decTotalJubilacionPensionRetiro != sumGravadaYExenta)
-                    RaiseSampleEvent(102);
+                    ReportarRegla(102);
                 if (nodeNomPer.Attributes["TotalJubilacionPensionRetiro"] == null)
-                    RaiseSampleEvent(109);
+                    ReportarRegla(109);
                 if (nodeJubilacionPension == null)
-                    RaiseSampleEvent(109);
+                    ReportarRegla(109);
 
                 XmlNodeList nodesPercepcionJubilacion = nodeNomPer.SelectNodes("nomina12:Percepcion[@TipoPercepcion = '039']", this.cfdiNS);
                 XmlNodeList nodesPercepcionPension = nodeNomPer.SelectNodes("nomina12:Percepcion[@TipoPercepcion = '044']", this.cfdiNS);
                 // Perception types 039 and 044 may not appear on the same receipt.
                 if (nodesPercepcionJubilacion.Count > 0 && nodesPercepcionPension.Count > 0)
-                    RaiseSampleEvent(135);
+                    ReportarRegla(135);
 
                 if (nodeJubilacionPension != null) {
                     if (nodesPercepcionJubilacion.Count > 0) {
                         // For 039, TotalUnaExhibicion is required, and TotalParcialidad and
                         // MontoDiario must be absent. Any miss raises both 110 and 119.
                         if (!(nodeJubilacionPension.Attributes["TotalUnaExhibicion"] != null && nodeJubilacionPension.Attributes["TotalParcialidad"] == null) || nodeJubilacionPension.Attributes["MontoDiario"] != null) {
-                            RaiseSampleEvent(110);
-                            RaiseSampleEvent(119);
+                            ReportarRegla(110);
+                            ReportarRegla(119);
                         }
                     }
 
@@ -699,8 +699,8 @@ namespace CYVEVIK {
                         // For 044, TotalParcialidad and MontoDiario are required, and
                         // TotalUnaExhibicion must be absent. Any miss raises both 111 and 120.
                         if (!(nodeJubilacionPension.Attributes["TotalUnaExhibicion"] == null && nodeJubilacionPension.Attributes["TotalParcialidad"] != null) || nodeJubilacionPension.Attributes["MontoDiario"] == null) {
-                            RaiseSampleEvent(111);
-                            RaiseSampleEvent(120);
+                            ReportarRegla(111);
+                            ReportarRegla(120);
                         }
                     }
                 }
@@ -718,7 +718,7 @@ namespace CYVEVIK {
                 .Sum();
 
             if (decTotalGravado != sumGravada)
-                RaiseSampleEvent(103);
+                ReportarRegla(103);
         }
 
         private void nom_PercepcionesTotalExento() {
@@ -730,7 +730,7 @@ namespace CYVEVIK {
                 .Select(per => decimal.Parse(per.Attributes["ImporteExento"].Value, System.Globalization.CultureInfo.InvariantCulture))
                 .Sum();
             if (decTotalExento != sumExenta)
-                RaiseSampleEvent(104);
+                ReportarRegla(104);
         }
 
         private void nom_PercepcionesAccionesOTitulos() {
@@ -743,19 +743,19 @@ namespace CYVEVIK {
             XmlNodeList nodesAccionesOTitulos = nodeNomPer.SelectNodes("nomina12:Percepcion/nomina12:AccionesOTitulos", this.cfdiNS);
             XmlNodeList nodesPercepcion = nodeNomPer.SelectNodes("nomina12:Percepcion" + str, this.cfdiNS);
             if (nodesAccionesOTitulos.Count == 0 && nodesPercepcion.Count > 0)
-                RaiseSampleEvent(112);
+                ReportarRegla(112);
             if (nodesAccionesOTitulos.Count > 0 && nodesPercepcion.Count == 0)
-                RaiseSampleEvent(113);
+                ReportarRegla(113);
 
             // These loops repeat the count checks node by node, so one bad receipt can raise 112
             // or 113 more than once.
             foreach (XmlNode nodePercepcion in nodesPercepcion) {
                 if (nodePercepcion.SelectSingleNode("nomina12:AccionesOTitulos", this.cfdiNS) == null)
-                    RaiseSampleEvent(112);
+                    ReportarRegla(112);
             }
             foreach (XmlNode nodeAccionesOTitulos in nodesAccionesOTitulos) {
                 if (nodeAccionesOTitulos.ParentNode.Attributes["TipoPercepcion"].Value != "045")
-                    RaiseSampleEvent(113);
+                    ReportarRegla(113);
             }
         }
         

@@ -53,16 +53,16 @@ namespace CYVEVIK
             XmlNodeList listaPercepciones = nodeNomPer.SelectNodes("nomina12:Percepcion" + cSAT, cfdiNS);
 
             // Regla 114 Lo marca si Hay Percepcion 019 y no hay Horas Extra
-            if (nodeHorasExtra.Count == 0 && listaPercepciones.Count > 0) RaiseSampleEvent(114);
+            if (nodeHorasExtra.Count == 0 && listaPercepciones.Count > 0) ReportarRegla(114);
             // Regla 115 Lo marca si  no Hay Percepcion 019 y si hay Horas Extra
-            if (nodeHorasExtra.Count > 0 && listaPercepciones.Count == 0) RaiseSampleEvent(115);
+            if (nodeHorasExtra.Count > 0 && listaPercepciones.Count == 0) ReportarRegla(115);
 
             // Regla 114 Lo marca si esta la percepcion pero no hay nodo HorasExtra
             foreach (XmlNode Per in listaPercepciones)
             {
                 // Each 019 percepcion without its own HorasExtra is reported, even when rule 114
                 // was already raised above.
-                if (Per.SelectSingleNode("nomina12:HorasExtra", cfdiNS) == null) RaiseSampleEvent(114);
+                if (Per.SelectSingleNode("nomina12:HorasExtra", cfdiNS) == null) ReportarRegla(114);
             }
 
             // Regla 115 Lo marca si hay HorasExtra pero no existe la percepcion
@@ -71,9 +71,9 @@ namespace CYVEVIK
                 var parent = nodeHora.ParentNode;
                 // HorasExtra sits inside a Percepcion, so the parent is that Percepcion and must
                 // carry TipoPercepcion.
-                if (parent.Attributes["TipoPercepcion"].Value != "019") RaiseSampleEvent(115);
+                if (parent.Attributes["TipoPercepcion"].Value != "019") ReportarRegla(115);
                 // regla 118 
-                if (!catTipoHoras(nodeHora.Attributes["TipoHoras"].Value)) RaiseSampleEvent(118);
+                if (!catTipoHoras(nodeHora.Attributes["TipoHoras"].Value)) ReportarRegla(118);
             }
         }
 
@@ -89,7 +89,7 @@ namespace CYVEVIK
             XmlNodeList nodePercepciones = nodeNomPer.SelectNodes("nomina12:Percepcion" + cSAT, cfdiNS);
             if (nodePercepciones.Count > 0)
             {
-                if (nodeIncapacidades.Count == 0) RaiseSampleEvent(116);
+                if (nodeIncapacidades.Count == 0) ReportarRegla(116);
                 else
                 {
                     // Each 014 percepcion counts gravado plus exento. For example, 300 + 200 = 500
@@ -97,7 +97,7 @@ namespace CYVEVIK
                     // ImporteMonetario adds nothing to the total.
                     decimal totalPer = nodePercepciones.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["ImporteGravado"].Value, CultureInfo.InvariantCulture) + decimal.Parse(per.Attributes["ImporteExento"].Value, CultureInfo.InvariantCulture)).Sum();
                     decimal totalInca = nodeIncapacidades.Cast<XmlNode>().Where(inca => (inca.Attributes["ImporteMonetario"] != null)).Select(inca => decimal.Parse(inca.Attributes["ImporteMonetario"].Value, CultureInfo.InvariantCulture)).Sum();
-                    if (totalPer != totalInca) RaiseSampleEvent(117);
+                    if (totalPer != totalInca) ReportarRegla(117);
                 }
             }
         }
@@ -118,16 +118,16 @@ namespace CYVEVIK
             {
                 decimal totalDeduccionesGravadas = nodeDeducciones002.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["Importe"].Value, CultureInfo.InvariantCulture)).Sum();
                 // A missing total is reported with the same rule as a total that doesn't match.
-                if (nodeDeducciones.Attributes["TotalImpuestosRetenidos"] == null) RaiseSampleEvent(121);
+                if (nodeDeducciones.Attributes["TotalImpuestosRetenidos"] == null) ReportarRegla(121);
                 else
                 {
-                    if (Convert.ToDecimal(nodeDeducciones.Attributes["TotalImpuestosRetenidos"].Value) != totalDeduccionesGravadas) RaiseSampleEvent(121);
+                    if (Convert.ToDecimal(nodeDeducciones.Attributes["TotalImpuestosRetenidos"].Value) != totalDeduccionesGravadas) ReportarRegla(121);
                 }
             }
             else
             {
                 // With no 002 deductions, the total must be absent.
-                if (nodeDeducciones.Attributes["TotalImpuestosRetenidos"] != null) RaiseSampleEvent(122);
+                if (nodeDeducciones.Attributes["TotalImpuestosRetenidos"] != null) ReportarRegla(122);
             }
 
         }
@@ -150,13 +150,13 @@ namespace CYVEVIK
                 // With the attribute missing, the total stays 0, so the comparison below reports
                 // again unless the sum is 0.
                 if (nodeDeducciones.Attributes["TotalOtrasDeducciones"] != null) totalOtrasDeducciones = Convert.ToDecimal(nodeDeducciones.Attributes["TotalOtrasDeducciones"].Value);
-                else RaiseSampleEvent(0);
+                else ReportarRegla(0);
                 
-                if (totalOtrasDeducciones != totalDeducciones) RaiseSampleEvent(0);
+                if (totalOtrasDeducciones != totalDeducciones) ReportarRegla(0);
             }
             else
             {
-                if (nodeDeducciones.Attributes["TotalOtrasDeducciones"] != null) RaiseSampleEvent(0);
+                if (nodeDeducciones.Attributes["TotalOtrasDeducciones"] != null) ReportarRegla(0);
             }
         }
 
@@ -168,8 +168,8 @@ namespace CYVEVIK
             XmlNodeList nodeDeducciones = nodeNomina.SelectNodes("nomina12:Deducciones/nomina12:Deduccion", cfdiNS);
             foreach (XmlNode nodeDeduccion in nodeDeducciones)
             {
-                if (!catTipoDeduccion(nodeDeduccion.Attributes["TipoDeduccion"].Value)) RaiseSampleEvent(123);
-                if (Convert.ToDecimal(nodeDeduccion.Attributes["Importe"].Value) <= 0) RaiseSampleEvent(126);
+                if (!catTipoDeduccion(nodeDeduccion.Attributes["TipoDeduccion"].Value)) ReportarRegla(123);
+                if (Convert.ToDecimal(nodeDeduccion.Attributes["Importe"].Value) <= 0) ReportarRegla(126);
             }
 
             //Logica para comprobar que las Incapacidades lleven la Deduccion 006 y viceversa
@@ -178,7 +178,7 @@ namespace CYVEVIK
             // From here on, the variable holds only the 006 deductions.
             nodeDeducciones = nodeNomina.SelectNodes("nomina12:Deducciones/nomina12:Deduccion[@TipoDeduccion='006']", cfdiNS);
             if (nodeDeducciones.Count > 0){
-                if (nodeIncapacidades.Count == 0) RaiseSampleEvent(124);
+                if (nodeIncapacidades.Count == 0) ReportarRegla(124);
                 else
                 {
                     decimal totalImporteMonetarioInca = 0;
@@ -187,13 +187,13 @@ namespace CYVEVIK
                     {
                         // The TipoIncapacidad catalog is checked only when 006 deductions and
                         // incapacidades both exist.
-                        if (!catTipoIncapacidad(nodeIncapacidad.Attributes["TipoIncapacidad"].Value)) RaiseSampleEvent(134); 
+                        if (!catTipoIncapacidad(nodeIncapacidad.Attributes["TipoIncapacidad"].Value)) ReportarRegla(134); 
                         if (nodeIncapacidad.Attributes["ImporteMonetario"] != null) totalImporteMonetarioInca += Convert.ToDecimal(nodeIncapacidad.Attributes["ImporteMonetario"].Value);
                     }
 
                     decimal totalDeducciones = nodeDeducciones.Cast<XmlNode>().Select(per => decimal.Parse(per.Attributes["Importe"].Value, CultureInfo.InvariantCulture)).Sum();
 
-                    if (totalImporteMonetarioInca != totalDeducciones) RaiseSampleEvent(125);
+                    if (totalImporteMonetarioInca != totalDeducciones) ReportarRegla(125);
 
                 }
             }
@@ -208,18 +208,18 @@ namespace CYVEVIK
             foreach (XmlNode nodeOtroPago in nodeOtrosPagos)
             {
                 //127
-                if (!catTipoOtroPago(nodeOtroPago.Attributes["TipoOtroPago"].Value)) RaiseSampleEvent(127);
+                if (!catTipoOtroPago(nodeOtroPago.Attributes["TipoOtroPago"].Value)) ReportarRegla(127);
                 //128
                 if (nodeOtroPago.Attributes["TipoOtroPago"].Value == "004")
                 {
                     // Otro pago 004 must carry CompensacionSaldosAFavor, and its remaining balance
                     // may not exceed SaldoAFavor.
-                    if (nodeOtroPago.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS) == null) RaiseSampleEvent(128); 
+                    if (nodeOtroPago.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS) == null) ReportarRegla(128); 
                     else
                     {
                         decimal remanenteSalFav = Convert.ToDecimal(nodeOtroPago.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS).Attributes["RemanenteSalFav"].Value);
                         decimal saldoAFavor = Convert.ToDecimal(nodeOtroPago.SelectSingleNode("nomina12:CompensacionSaldosAFavor", cfdiNS).Attributes["SaldoAFavor"].Value);
-                        if (saldoAFavor < remanenteSalFav) RaiseSampleEvent(132);
+                        if (saldoAFavor < remanenteSalFav) ReportarRegla(132);
                     }
 
                 }
@@ -228,16 +228,16 @@ namespace CYVEVIK
                 {
                     // Otro pago 002 must carry SubsidioAlEmpleo, and SubsidioCausado may not be
                     // below the payment's Importe.
-                    if (nodeOtroPago.SelectSingleNode("nomina12:SubsidioAlEmpleo", cfdiNS) == null) RaiseSampleEvent(129); 
+                    if (nodeOtroPago.SelectSingleNode("nomina12:SubsidioAlEmpleo", cfdiNS) == null) ReportarRegla(129); 
                     else
                     {
                         //131
-                        if (Convert.ToDecimal(nodeOtroPago.SelectSingleNode("nomina12:SubsidioAlEmpleo", cfdiNS).Attributes["SubsidioCausado"].Value) < Convert.ToDecimal(nodeOtroPago.Attributes["Importe"].Value)) RaiseSampleEvent(131);  
+                        if (Convert.ToDecimal(nodeOtroPago.SelectSingleNode("nomina12:SubsidioAlEmpleo", cfdiNS).Attributes["SubsidioCausado"].Value) < Convert.ToDecimal(nodeOtroPago.Attributes["Importe"].Value)) ReportarRegla(131);  
                     }
 
                 }
                //130
-                if (Convert.ToDecimal(nodeOtroPago.Attributes["Importe"].Value) <= 0) RaiseSampleEvent(130);
+                if (Convert.ToDecimal(nodeOtroPago.Attributes["Importe"].Value) <= 0) ReportarRegla(130);
 
             }
         }
@@ -257,14 +257,14 @@ namespace CYVEVIK
             // first four characters of Fecha. Any compensation dated in the invoice year or later
             // is reported.
             XmlNodeList nodeCompensaciones = nodeNomina.SelectNodes("nomina12:OtrosPagos/nomina12:OtroPago/nomina12:CompensacionSaldosAFavor[@Año>=" + strAño + "]", cfdiNS);
-            if (nodeCompensaciones.Count > 0) RaiseSampleEvent(133);
+            if (nodeCompensaciones.Count > 0) ReportarRegla(133);
         }
 
         #endregion
 
         #region MetodosConsulta
 
-        private string ConsulstaRFCInscrito(string rfc)
+        private string ConsultaRFCInscrito(string rfc)
         {
             return "Inscrito";
         }

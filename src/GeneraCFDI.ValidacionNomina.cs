@@ -40,7 +40,7 @@ namespace CYVEVIK
             if (VersionCFDI == "3.2")
             {
                 RfcEmisor = nodeEmi.Attributes["rfc"].Value;
-                leyendaRfcEmisor = ConsulstaRFCInscrito(RfcEmisor);
+                leyendaRfcEmisor = ConsultaRFCInscrito(RfcEmisor);
                 cfdi_32_EmisorRegimen();
                 cfdi_32_ReceptorRFC();
                 cfdi_32_ReceptorDom();
@@ -118,7 +118,7 @@ namespace CYVEVIK
         /// <summary>
         /// Agrega a MensajesError el número de la regla que no se cumple y su mensaje.
         /// </summary>
-        private void RaiseSampleEvent(int regla)
+        private void ReportarRegla(int regla)
         {
             XmlNode mensaje = MensajesErrorXml.SelectSingleNode("/Mensajes/Mensaje[@Regla='" + regla + "']");
             MensajesError += regla + ": " + (mensaje == null ? "" : mensaje.InnerText) + Environment.NewLine;
