@@ -193,7 +193,7 @@ namespace CYVEVIK
                 _xmlWrite.WriteStartElement("notariospublicos:DescInmuebles");
 
             _xmlWrite.WriteStartElement("notariospublicos:DescInmueble");
-            _xmlWrite.WriteAttributeString("TipoInmueble", tipoInmueble.ToString());
+            _xmlWrite.WriteAttributeString("TipoInmueble", tipoInmueble);
             _xmlWrite.WriteAttributeString("Calle", calle);
             // Optional fields are omitted when empty or whitespace-only. Otherwise the value is
             // written as passed, without trimming.

@@ -7,7 +7,6 @@ namespace CYVEVIK {
     public partial class GeneraCFDI {
 
         private void cfdi_32_EmisorRegimen() {
-            int id = 14;
             XmlNodeList nodesRegimenFiscal = nodeEmi.SelectNodes("cfdi:RegimenFiscal", this.cfdiNS);
             if (nodesRegimenFiscal.Count != 1)
                 ReportarRegla(23);
@@ -29,7 +28,6 @@ namespace CYVEVIK {
         }
 
         private void cfdi_32_ReceptorRFC() {
-            int id = 15;
             this.RfcReceptor = nodeRec.Attributes["rfc"].Value;
             if (RfcReceptor.Length != 13)
                 ReportarRegla(27);
@@ -41,13 +39,11 @@ namespace CYVEVIK {
         }
 
         private void cfdi_32_ReceptorDom() {
-            int id = 16;
             if (nodeRec.SelectSingleNode("cfdi:Domicilio", this.cfdiNS) != null)
                 ReportarRegla(29);
         }
 
         private void cfdi_32_Conceptos() {
-            int id = 17;
             XmlNode nodeConceptos = cfdi.SelectSingleNode("cfdi:Conceptos", this.cfdiNS);
             // ChildNodes counts every node type, so comments or preserved whitespace count as
             // well. The receipt must have exactly one concept and that concept must have no
@@ -77,7 +73,6 @@ namespace CYVEVIK {
         }
 
         private void cfdi_32_Impuestos() {
-            int id = 18;
             XmlNode nodeImpuestos = cfdi.SelectSingleNode("cfdi:Impuestos", this.cfdiNS);
             // In 3.2 the Impuestos element must be present but empty: no child nodes and no
             // attributes.
@@ -92,25 +87,21 @@ namespace CYVEVIK {
         } // CFDI 3.2
 
         private void cfdi_33_Moneda() {
-            int id = 19;
             if (cfdi.Attributes["Moneda"].Value != "MXN")
                 ReportarRegla(38);
         }
 
         private void cfdi_33_FormaPago() {
-            int id = 20;
             if (cfdi.Attributes["FormaPago"].Value != "99")
                 ReportarRegla(39);
         }
 
         private void cfdi_33_TipoDeComprobante() {
-            int id = 21;
             if (cfdi.Attributes["TipoDeComprobante"].Value != "N")
                 ReportarRegla(40);
         }
 
         private void cfdi_33_EmisorRFC() {
-            int id = 22;
             // This method raises no events. It stores the emisor RFC and its legend, which
             // nom_EmisorCurp, nom_EmisorEntidadSNCF and nom_ReceptorSubContratacion read later, so
             // it must run before them.
@@ -119,7 +110,6 @@ namespace CYVEVIK {
         }
 
         private void cfdi_33_ReceptorRFC() {
-            int id = 23;
             RfcReceptor = nodeRec.Attributes["Rfc"].Value;
             if (RfcReceptor.Length != 13)
                 ReportarRegla(43);
@@ -130,7 +120,6 @@ namespace CYVEVIK {
         }
 
         private void cfdi_33_Conceptos() {
-            int id = 24;
             XmlNode nodeConceptos = cfdi.SelectSingleNode("cfdi:Conceptos", this.cfdiNS);
             if (nodeConceptos.ChildNodes.Count > 1)
                 ReportarRegla(45);
@@ -169,7 +158,6 @@ namespace CYVEVIK {
         }
 
         private void cfdi_33_Impuestos() {
-            int id = 25;
             XmlNode nodeImpuestos = cfdi.SelectSingleNode("cfdi:Impuestos", this.cfdiNS);
             // In 3.3 any Impuestos element raises 55.
             if (nodeImpuestos != null)
@@ -177,7 +165,6 @@ namespace CYVEVIK {
         }
 
         private void nom_Nomina() {
-            int id = 26;
             // A missing Version raises the same event as a wrong one.
             if (nodeNomina.Attributes["Version"] != null) {
                 if (nodeNomina.Attributes["Version"].Value != "1.2")
@@ -206,7 +193,6 @@ namespace CYVEVIK {
         }
 
         private void nom_TipoNomina() {
-            int id = 27;
             XmlAttribute attTipoNomina = nodeNomina.Attributes["TipoNomina"];
 
             if (!this.catTipoNomina(attTipoNomina.Value))
@@ -220,7 +206,6 @@ namespace CYVEVIK {
         }
 
         private void nom_FechaPago() {
-            int id = 28;
             // The dates are compared as text. This gives chronological order only for fixed-width
             // yyyy-MM-dd values.
             if (string.Compare(nodeNomina.Attributes["FechaInicialPago"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
@@ -228,7 +213,6 @@ namespace CYVEVIK {
         }
 
         private void nom_TotalPercepciones() {
-            int id = 29;
             XmlNode nodePercepciones = nodeNomina.SelectSingleNode("nomina12:Percepciones", this.cfdiNS);
             if (nodePercepciones != null) {
                 decimal TotalSueldos = default;
@@ -264,7 +248,6 @@ namespace CYVEVIK {
         }
 
         private void nom_TotalDeducciones() {
-            int id = 30;
             XmlNode nodeDeducciones = nodeNomina.SelectSingleNode("nomina12:Deducciones", this.cfdiNS);
             if (nodeDeducciones != null) {
                 decimal TotalOtrasDeducciones = default;
@@ -293,7 +276,6 @@ namespace CYVEVIK {
         }
         
         private void nom_TotalOtrosPagos() {
-            int id = 31;
             XmlNode nodeOtrosPagos = nodeNomina.SelectSingleNode("nomina12:OtrosPagos", this.cfdiNS);
             if (nodeOtrosPagos != null) {
                 decimal importesTotalOtrosPagos = default;
@@ -313,7 +295,6 @@ namespace CYVEVIK {
         }
 
         private void nom_EmisorRFC() {
-            int id = 32;
             if (nodeNomEmi.Attributes["RfcPatronOrigen"] != null) {
                 string leyendaRfcPatronOrigen = ConsultaRFCInscrito(nodeNomEmi.Attributes["RfcPatronOrigen"].Value);
                 if (!leyendaRfcPatronOrigen.Contains("Inscrito"))
@@ -322,7 +303,6 @@ namespace CYVEVIK {
         }
 
         private void nom_EmisorCurp() {
-            int id = 33;
             if (this.VersionCFDI == "3.2") {
                 if (nodeNomEmi.Attributes["Curp"] != null) {
                     // A Curp is rejected for a 12-character RFC and required for a 13-character
@@ -346,7 +326,6 @@ namespace CYVEVIK {
         }
 
         private void nom_EmisorRegistroPatronal() {
-            int id = 34;
             // Contract types 01 to 08 require RegistroPatronal and all other types forbid it.
             if (RegexValido(nodeNomRec.Attributes["TipoContrato"].Value, "0[1-8]")) {
                 if (nodeNomEmi.Attributes["RegistroPatronal"] == null)
@@ -373,7 +352,6 @@ namespace CYVEVIK {
         }
 
         private void nom_EmisorEntidadSNCF() {
-            int id = 35;
             // The presence of the EntidadSNCF element must follow the marker in the emisor legend.
             // Each spelling must stay as written to match its own source.
             if (leyendaRfcEmisor != null && leyendaRfcEmisor.Contains("EntidadSCNF") && nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", this.cfdiNS) == null)
@@ -383,7 +361,6 @@ namespace CYVEVIK {
         }
 
         private void nom_EmisorOrigenRecurso() {
-            int id = 36;
             XmlNode nodeEntidadSNCF = nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", this.cfdiNS);
             if (nodeEntidadSNCF != null) {
                 XmlAttribute attOrigenRecurso = nodeEntidadSNCF.Attributes["OrigenRecurso"];
@@ -398,7 +375,6 @@ namespace CYVEVIK {
         }
 
         private void nom_EmisorMontoRecursoPropio() {
-            int id = 37;
             decimal MontoRecursoPropio = 0;
             XmlNode nodeEntidadSNCF = nodeNomEmi.SelectSingleNode("nomina12:EntidadSNCF", this.cfdiNS);
             if (nodeEntidadSNCF != null) {
@@ -414,13 +390,11 @@ namespace CYVEVIK {
         }
 
         private void nom_ReceptorTipoContrato() {
-            int id = 38;
             if (!this.catTipoContrato(nodeNomRec.Attributes["TipoContrato"].Value))
                 ReportarRegla(81);
         }
 
         private void nom_ReceptorTipoJornada() {
-            int id = 39;
             if (nodeNomRec.Attributes["TipoJornada"] != null) {
                 if (!this.catTipoJornada(nodeNomRec.Attributes["TipoJornada"].Value))
                     ReportarRegla(82);
@@ -428,14 +402,12 @@ namespace CYVEVIK {
         }
 
         private void nom_ReceptorFechaInicioRelLaboral() {
-            int id = 40;
             if (nodeNomRec.Attributes["FechaInicioRelLaboral"] != null)
                 if (string.Compare(nodeNomRec.Attributes["FechaInicioRelLaboral"].Value, nodeNomina.Attributes["FechaFinalPago"].Value) > 0)
                     ReportarRegla(83);
         }
 
         private void nom_ReceptorAntigüedad() {
-            int id = 41;
             if (nodeNomRec.Attributes["Antigüedad"] != null) {
                 DateTime FechaInicioRelLaboral;
                 // Without a start date the calculation starts from DateTime.MinValue.
@@ -483,7 +455,6 @@ namespace CYVEVIK {
         }
 
         private void nom_ReceptorTipoRegimen() {
-            int id = 42;
             XmlAttribute attTipoRegimen = nodeNomRec.Attributes["TipoRegimen"];
             if (!this.catTipoRegimen(attTipoRegimen.Value))
                 ReportarRegla(86);
@@ -496,19 +467,16 @@ namespace CYVEVIK {
         }
 
         private void nom_ReceptorRiesgoPuesto() {
-            int id = 43;
             if (nodeNomRec.Attributes["RiesgoPuesto"] != null && !this.catRiesgoPuesto(nodeNomRec.Attributes["RiesgoPuesto"].Value))
                 ReportarRegla(89);
         }
 
         private void nom_ReceptorPeriodicidadPago() {
-            int id = 44;
             if (!this.catPeriodicidadPago(nodeNomRec.Attributes["PeriodicidadPago"].Value))
                 ReportarRegla(90);
         }
 
         private void nom_ReceptorBanco() {
-            int id = 45;
             if (nodeNomRec.Attributes["Banco"] != null) {
                 if (!this.catBanco(nodeNomRec.Attributes["Banco"].Value))
                     ReportarRegla(91);
@@ -516,7 +484,6 @@ namespace CYVEVIK {
         }
 
         private void nom_ReceptorCuentaBancaria() {
-            int id = 46;
             XmlAttribute attCuentaBancaria = nodeNomRec.Attributes["CuentaBancaria"];
             if (attCuentaBancaria != null) {
                 // Only lengths 10, 11, 16 and 18 are accepted. An 18-character value is treated as
@@ -545,14 +512,12 @@ namespace CYVEVIK {
         }
 
         private void nom_ReceptorClaveEntFed() {
-            int id = 47;
             // ClaveEntFed is looked up among the states of country MEX.
             if (!this.catEstado(nodeNomRec.Attributes["ClaveEntFed"].Value, "MEX"))
                 ReportarRegla(96);
         }
 
         private void nom_ReceptorSubContratacion() {
-            int id = 48;
             XmlNodeList nodesSubContratacion = nodeNomRec.SelectNodes("nomina12:SubContratacion", this.cfdiNS);
             // If the emisor legend mentions Subcontratacion, at least one SubContratacion node is
             // required.
@@ -574,7 +539,6 @@ namespace CYVEVIK {
         }
 
         private void nom_LeerTotalesPercepciones() {
-            int id = 49;
             if (nodeNomPer != null) {
                 if (nodeNomPer.Attributes["TotalSueldos"] != null)
                     decTotalSueldos = Convert.ToDecimal(nodeNomPer.Attributes["TotalSueldos"].Value);
@@ -606,7 +570,6 @@ namespace CYVEVIK {
         }
 
         private void nom_PercepcionesTotalSueldos() {
-            int id = 50;
             if (nodeNomPer == null)
                 return;
 
@@ -634,7 +597,6 @@ namespace CYVEVIK {
         }
 
         private void nom_PercepcionesTotalSeparacionIndemnizacion() {
-            int id = 51;
             if (nodeNomPer == null)
                 return;
 
@@ -660,7 +622,6 @@ namespace CYVEVIK {
         }
 
         private void nom_PercepcionesTotalJubilacionPensionRetiro() {
-            int id = 52;
             string str = "[@TipoPercepcion = '039' or @TipoPercepcion = '044']";
             if (nodeNomPer == null)
                 return;
@@ -708,7 +669,6 @@ namespace CYVEVIK {
         }
 
         private void nom_PercepcionesTotalGravado() {
-            int id = 53;
             if (nodeNomPer == null)
                 return;
 
@@ -722,7 +682,6 @@ namespace CYVEVIK {
         }
 
         private void nom_PercepcionesTotalExento() {
-            int id = 54;
             if (nodeNomPer == null)
                 return;
 
@@ -734,7 +693,6 @@ namespace CYVEVIK {
         }
 
         private void nom_PercepcionesAccionesOTitulos() {
-            int id = 55;
             string str = "[@TipoPercepcion = '045']";
             if (nodeNomPer == null)
                 return;

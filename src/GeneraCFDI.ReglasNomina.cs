@@ -45,7 +45,6 @@ namespace CYVEVIK
         //Indica si hay Hora extra
         private void nom_PercepcionesHorasExtra()
         {
-            int regla = 56;
             string cSAT = "[@TipoPercepcion = '019']";
             // Without a Percepciones section no HorasExtra rule is checked.
             if (nodeNomPer == null) return;
@@ -80,7 +79,6 @@ namespace CYVEVIK
         //Indica si hay Percepcion tipo incapacidad
         private void nom_PercepcionesIncapacidades()
         {
-            int regla = 57;
             // Without a Percepciones section nothing is checked, including incapacidades that have
             // no 014 percepcion.
             if (nodeNomPer == null) return;
@@ -105,7 +103,6 @@ namespace CYVEVIK
         //Valida que el total de ImpuestosRetenidos sea igual a la suma de deducciones tipo 002
         private void nom_DeduccionesTotalImpuestosRetenidos()
         {
-            int regla = 58;
             string cSAT = "[@TipoDeduccion = '002']";
 
             XmlNode nodeDeducciones = nodeNomina.SelectSingleNode("nomina12:Deducciones", cfdiNS);
@@ -135,7 +132,6 @@ namespace CYVEVIK
         //Valida que el total de OtrasDeducciones sea igual a la suma de deducciones que son diferntes de 002
         private void nom_DeduccionesTotalOtrasDeducciones()
         {
-            int regla = 59;
             // In XPath, a Deduccion without a TipoDeduccion attribute fails this test, so it is
             // not summed.
             string cSAT = "[@TipoDeduccion != '002']";
@@ -163,8 +159,6 @@ namespace CYVEVIK
         //Valida catalogos TipoIncapacidad, TipoDeduccion // Incapacidades, ImporteMonetario mayor a 0 // Incapacidad == tipoDeduccion '006'
         private void nom_DeduccionesIncapacidades()
         {
-            int regla = 60;
-
             XmlNodeList nodeDeducciones = nodeNomina.SelectNodes("nomina12:Deducciones/nomina12:Deduccion", cfdiNS);
             foreach (XmlNode nodeDeduccion in nodeDeducciones)
             {
@@ -202,8 +196,6 @@ namespace CYVEVIK
         // Validar Catalogos, Validar Importe mayor a 0 // valida si hay otro pago 004 compensaciones si efectivamente sea mayor saldos a favor
         private void nom_OtrosPagos()
         {
-            int regla = 1;
-
             XmlNodeList nodeOtrosPagos = nodeNomina.SelectNodes("nomina12:OtrosPagos/nomina12:OtroPago", cfdiNS);
             foreach (XmlNode nodeOtroPago in nodeOtrosPagos)
             {
@@ -245,7 +237,6 @@ namespace CYVEVIK
         //Si tiene compesacionSaldosAFavor su año tiene que ser menor al del Comprobante Regla 133
         private void nom_CompensacionSaldosAFavorAño()
         {
-            int regla = 0;
             string strAño;
             // Version 3.2 spells the date attribute in lower case.
             if (VersionCFDI == "3.2")
@@ -295,7 +286,7 @@ namespace CYVEVIK
             // A sum of 47 gives (10 - 7) % 10 = 3. A sum of 50 gives (10 - 0) % 10 = 0; the outer
             // modulo keeps the result a single digit.
             r = ((10 - (b.Sum() % 10)) % 10).ToString();
-            return r == d ? true : false;
+            return r == d;
         }
         #endregion
     }

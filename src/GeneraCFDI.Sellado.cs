@@ -112,11 +112,8 @@ namespace CYVEVIK
             try
             {
                 QrEncoder encoder = new QrEncoder(ErrorCorrectionLevel.H);
-                QrCode codigo = new QrCode();
                 ISizeCalculation size = new FixedCodeSize(400, QuietZoneModules.Zero);
-                System.Drawing.Color ForeColor = System.Drawing.Color.Black;
-                System.Drawing.Color BackColor = System.Drawing.Color.White;
-                codigo = encoder.Encode(strQrCode);
+                QrCode codigo = encoder.Encode(strQrCode);
                 GraphicsRenderer renderer = new GraphicsRenderer(size, System.Drawing.Brushes.Black, System.Drawing.Brushes.White);
                 MemoryStream msGR = new MemoryStream();
                 renderer.WriteToStream(codigo.Matrix, System.Drawing.Imaging.ImageFormat.Jpeg, msGR);
@@ -230,7 +227,7 @@ namespace CYVEVIK
                 strCant = strCant.Substring(strCant.IndexOf(".") + 1, 2);
                 Cents = Double.Parse(strCant);
                 strImporte = "";
-                Calculo = System.Convert.ToDouble(Importe);
+                Calculo = Importe;
                 if (Calculo == 0)
                 {
                     strImporte = "Cero";
@@ -252,8 +249,8 @@ namespace CYVEVIK
                         {
                             Cent = (int)(TConvert[Pos] / 100);
                             Dec = (int)(TConvert[Pos]) - (Cent * 100);
-                            U = Dec - ((Int32)(Dec / 10) * 10);
-                            c = (int)(Dec / 10);
+                            U = Dec - (Dec / 10 * 10);
+                            c = Dec / 10;
                             if (Cent > 0)
                             {
                                 strImporte = strImporte + CENTENAS[Cent];
@@ -276,7 +273,7 @@ namespace CYVEVIK
                                     strImporte = strImporte + " Y " + UNIDADES[U + 1];
                                 }
                             }
-                            if (Pos == 4 & U == 1 & ((int)(Dec / 10) != 1))
+                            if (Pos == 4 & U == 1 & (Dec / 10 != 1))
                             {
                                 strImporte = strImporte + "O";
                             }
@@ -367,7 +364,7 @@ namespace CYVEVIK
             {
                 if (Esquema.Errores.Mensajes.Count > 0)
                 {
-                    _mensajeError = Esquema.Errores.Mensajes[0].ToString();
+                    _mensajeError = Esquema.Errores.Mensajes[0];
                     return;
                 }
                 XmlDocumentFragment fragmentoDoc = doc.CreateDocumentFragment();
@@ -377,9 +374,8 @@ namespace CYVEVIK
                     doc.DocumentElement["cfdi:Complemento"].AppendChild(fragmentoDoc);
                 else
                 {
-                    XmlNode fragmentoComplemento = doc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", doc.DocumentElement.NamespaceURI.ToString());
+                    XmlNode fragmentoComplemento = doc.CreateNode(XmlNodeType.Element, "cfdi:Complemento", doc.DocumentElement.NamespaceURI);
                     fragmentoComplemento.AppendChild(fragmentoDoc);
-                    XmlNode ndImpuesto = doc.GetElementsByTagName("cfdi:Impuestos")[0];
                     doc.DocumentElement.InsertBefore(fragmentoComplemento, doc.DocumentElement["cfdi:Addenda"]);
                 }
 
@@ -411,7 +407,6 @@ namespace CYVEVIK
                 GenerarCO(doc.DocumentElement);
                 if (_cadenaOriginal == "")
                     return;
-                _xml = System.Text.RegularExpressions.Regex.Replace(_xml, "", "");
                 if (_mensajeError != "")
                     return;
                 GenerarSello(llaveBase64, clave_llave);
@@ -463,7 +458,6 @@ namespace CYVEVIK
             GenerarCO(msTexto);
             if (_cadenaOriginal == "")
                 return;
-            xml = System.Text.RegularExpressions.Regex.Replace(xml, "", "");
             _xml = xml;
             _xml = _xml.Replace("</cfdi:Comprobante>", _Addenda + "</cfdi:Comprobante>");
             GenerarSello(llaveBase64, clave_llave);

@@ -311,7 +311,7 @@ namespace CYVEVIK {
                 }
                 _xmlWrite.WriteStartElement("terceros:Retencion");
                 _xmlWrite.WriteAttributeString("impuesto", impuesto);
-                _xmlWrite.WriteAttributeString("importe", CYVEVIK.GeneraCFDI.FormatoNumero(importe, _decimales));
+                _xmlWrite.WriteAttributeString("importe", FormatoNumero(importe, _decimales));
                 _xmlWrite.WriteEndElement();
                 _nodoAnterior = "PCT_ImpuestosRetenciones";
             }
@@ -353,8 +353,8 @@ namespace CYVEVIK {
                 _xmlWrite.WriteStartElement("terceros:Traslado");
                 _xmlWrite.WriteAttributeString("impuesto", impuesto);
                 // tasa is formatted with the same _decimales count as importe.
-                _xmlWrite.WriteAttributeString("tasa", CYVEVIK.GeneraCFDI.FormatoNumero(tasa, _decimales));
-                _xmlWrite.WriteAttributeString("importe", CYVEVIK.GeneraCFDI.FormatoNumero(importe, _decimales));
+                _xmlWrite.WriteAttributeString("tasa", FormatoNumero(tasa, _decimales));
+                _xmlWrite.WriteAttributeString("importe", FormatoNumero(importe, _decimales));
                 _xmlWrite.WriteEndElement();
                 _nodoAnterior = "PCT_ImpuestosTraslados";
             }

@@ -314,13 +314,13 @@ namespace CYVEVIK
 			// false, so XmlSerializer omits the attribute. "0" instead writes
 			// TotalPercepciones="0".
 			if(!String.IsNullOrEmpty(TotalPercepciones)) 
-				Nomina.TotalPercepciones = String.IsNullOrEmpty(TotalPercepciones) ? (decimal)0.00 : Convert.ToDecimal(TotalPercepciones);
+				Nomina.TotalPercepciones = Convert.ToDecimal(TotalPercepciones);
 			Nomina.TotalPercepcionesSpecified = !String.IsNullOrEmpty(TotalPercepciones);
 			if(!String.IsNullOrEmpty(TotalDeducciones)) 
-				Nomina.TotalDeducciones = String.IsNullOrEmpty(TotalDeducciones) ? (decimal)0.00 : Convert.ToDecimal(TotalDeducciones);
+				Nomina.TotalDeducciones = Convert.ToDecimal(TotalDeducciones);
 			Nomina.TotalDeduccionesSpecified = !String.IsNullOrEmpty(TotalDeducciones);
 			if(!String.IsNullOrEmpty(TotalOtrosPagos)) 
-				Nomina.TotalOtrosPagos = String.IsNullOrEmpty(TotalOtrosPagos) ? (decimal)0.00 : Convert.ToDecimal(TotalOtrosPagos);
+				Nomina.TotalOtrosPagos = Convert.ToDecimal(TotalOtrosPagos);
 			Nomina.TotalOtrosPagosSpecified = !String.IsNullOrEmpty(TotalOtrosPagos);
 
 			_agregadoNomina12 = true;
@@ -371,7 +371,7 @@ namespace CYVEVIK
 			// MontoRecursoPropio is optional. When it is empty, its Specified flag stays false,
 			// while OrigenRecurso above is required and parsed without the "Item" prefix.
 			if(!String.IsNullOrEmpty(MontoRecursoPropio)) 
-				Nomina.Emisor.EntidadSNCF.MontoRecursoPropio = String.IsNullOrEmpty(MontoRecursoPropio) ? (decimal)0.00 : Convert.ToDecimal(MontoRecursoPropio);
+				Nomina.Emisor.EntidadSNCF.MontoRecursoPropio = Convert.ToDecimal(MontoRecursoPropio);
 			Nomina.Emisor.EntidadSNCF.MontoRecursoPropioSpecified = !String.IsNullOrEmpty(MontoRecursoPropio);
 		}
 
@@ -461,9 +461,9 @@ namespace CYVEVIK
 				Nomina.Receptor.BancoSpecified = true;
 			}
 			if(!String.IsNullOrEmpty(CuentaBancaria)) Nomina.Receptor.CuentaBancaria = CuentaBancaria;
-			if(!String.IsNullOrEmpty(SalarioBaseCotApor)) Nomina.Receptor.SalarioBaseCotApor = String.IsNullOrEmpty(SalarioBaseCotApor) ? (decimal)0.00 : Convert.ToDecimal(SalarioBaseCotApor);
+			if(!String.IsNullOrEmpty(SalarioBaseCotApor)) Nomina.Receptor.SalarioBaseCotApor = Convert.ToDecimal(SalarioBaseCotApor);
 			Nomina.Receptor.SalarioBaseCotAporSpecified = !String.IsNullOrEmpty(SalarioBaseCotApor);
-			if(!String.IsNullOrEmpty(SalarioDiarioIntegrado)) Nomina.Receptor.SalarioDiarioIntegrado = String.IsNullOrEmpty(SalarioDiarioIntegrado) ? (decimal)0.00 : Convert.ToDecimal(SalarioDiarioIntegrado);
+			if(!String.IsNullOrEmpty(SalarioDiarioIntegrado)) Nomina.Receptor.SalarioDiarioIntegrado = Convert.ToDecimal(SalarioDiarioIntegrado);
 			Nomina.Receptor.SalarioDiarioIntegradoSpecified = !String.IsNullOrEmpty(SalarioDiarioIntegrado);
 			Nomina.Receptor.ClaveEntFed = ClaveEntFed;
 		}
@@ -510,13 +510,13 @@ namespace CYVEVIK
 			// items added before this call are still attached at serialization.
 			Nomina.Percepciones = new NominaPercepciones();
 			if(!String.IsNullOrEmpty(TotalSueldos)) 
-				Nomina.Percepciones.TotalSueldos =  String.IsNullOrEmpty(TotalSueldos) ? (decimal)0.00 : Convert.ToDecimal(TotalSueldos);
+				Nomina.Percepciones.TotalSueldos = Convert.ToDecimal(TotalSueldos);
 			Nomina.Percepciones.TotalSueldosSpecified = !String.IsNullOrEmpty(TotalSueldos);
 			if(!String.IsNullOrEmpty(TotalSeparacionIndemnizacion)) 
-				Nomina.Percepciones.TotalSeparacionIndemnizacion = String.IsNullOrEmpty(TotalSeparacionIndemnizacion) ? (decimal)0.00 : Convert.ToDecimal(TotalSeparacionIndemnizacion);
+				Nomina.Percepciones.TotalSeparacionIndemnizacion = Convert.ToDecimal(TotalSeparacionIndemnizacion);
 			Nomina.Percepciones.TotalSeparacionIndemnizacionSpecified = !String.IsNullOrEmpty(TotalSeparacionIndemnizacion);
 			if(!String.IsNullOrEmpty(TotalJubilacionPensionRetiro)) 
-				Nomina.Percepciones.TotalJubilacionPensionRetiro =  String.IsNullOrEmpty(TotalJubilacionPensionRetiro) ? (decimal)0.00 : Convert.ToDecimal(TotalJubilacionPensionRetiro);
+				Nomina.Percepciones.TotalJubilacionPensionRetiro = Convert.ToDecimal(TotalJubilacionPensionRetiro);
 			Nomina.Percepciones.TotalJubilacionPensionRetiroSpecified = !String.IsNullOrEmpty(TotalJubilacionPensionRetiro);
 			// TotalGravado and TotalExento have no Specified flag and are always written. Empty
 			// text here throws FormatException.
