@@ -23,12 +23,12 @@ namespace CYVEVIK
                 objDataSet.Tables[NombreTabla].Columns.Add("Nomina_Id");
                 for (int i = 0; i < objDataSet.Tables[TablaPadre].Rows.Count; i++)
                 {
-                    string vlwNominaId = objDataSet.Tables[TablaPadre].Rows[i][ColumnaID].ToString();
-                    string vlwNominaIDVal = objDataSet.Tables[TablaPadre].Rows[i]["Nomina_Id"].ToString();
+                    string idPadre = objDataSet.Tables[TablaPadre].Rows[i][ColumnaID].ToString();
+                    string nominaId = objDataSet.Tables[TablaPadre].Rows[i]["Nomina_Id"].ToString();
                     for (int j = 0; j < objDataSet.Tables[NombreTabla].Rows.Count; j++)
                     {
-                        if (objDataSet.Tables[NombreTabla].Rows[j][ColumnaID].ToString() == vlwNominaId)
-                            objDataSet.Tables[NombreTabla].Rows[j]["Nomina_Id"] = vlwNominaIDVal;
+                        if (objDataSet.Tables[NombreTabla].Rows[j][ColumnaID].ToString() == idPadre)
+                            objDataSet.Tables[NombreTabla].Rows[j]["Nomina_Id"] = nominaId;
                     }
                 }
             }
@@ -71,7 +71,7 @@ namespace CYVEVIK
                         _sello = LeerValorXML(_xmlTimbrado, "Sello", "Comprobante");
 
                     string sello = _sello.Substring(_sello.Length - 8, 8);
-                    string total_ = ValidaNumero(total, 6).Trim();
+                    string total_ = NumeroConDecimales(total, 6).Trim();
                     total_ = total_.Trim().PadLeft(17, '0');
                     string PlainStringQr = "https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx?id=" + uuid + "&fe=" + sello + "&re=" + rfcEmisor + "&rr=" + rfcReceptor + "&tt=" + total_;
 
@@ -88,7 +88,7 @@ namespace CYVEVIK
                         _sello = LeerValorXML(_xmlTimbrado, "sello", "Comprobante");
 
                     string sello = _sello.Substring(_sello.Length - 8, 8);
-                    string total_ = ValidaNumero(total, 6).Trim();
+                    string total_ = NumeroConDecimales(total, 6).Trim();
                     total_ = total_.Trim().PadLeft(17, '0');
                     string PlainStringQr = "?re=" + rfcEmisor + "&rr=" + rfcReceptor + "&tt=" + total_ + "&id=" + uuid;
 
@@ -142,7 +142,7 @@ namespace CYVEVIK
         /// <param name="numero">Número a convertir en caracteres</param>
         /// <param name="digitos">Cantidad de digitos</param>
         /// <returns></returns>
-        private string ValidaNumero(double numero, int digitos)
+        private string NumeroConDecimales(double numero, int digitos)
         {
             string strImporte;
             string ceros = "";
@@ -389,10 +389,10 @@ namespace CYVEVIK
 
             _xml = doc.InnerXml;
 
-            XSDTraductor.clsObjetos.XSDAdmin xmlElection = new XSDTraductor.clsObjetos.XSDAdmin();
-            if (xmlElection.Errores.Mensajes.Count > 0)
+            XSDTraductor.clsObjetos.XSDAdmin esquema = new XSDTraductor.clsObjetos.XSDAdmin();
+            if (esquema.Errores.Mensajes.Count > 0)
             {
-                foreach (string strError in xmlElection.Errores.Mensajes)
+                foreach (string strError in esquema.Errores.Mensajes)
                     _mensajeError = _mensajeError + strError + "\n";
             }
             else
