@@ -389,10 +389,10 @@ namespace CYVEVIK
 
             _xml = doc.InnerXml;
 
-            XSDTraductor.clsObjetos.XSDAdmin esquema = new XSDTraductor.clsObjetos.XSDAdmin();
-            if (esquema.Errores.Mensajes.Count > 0)
+            XSDTraductor.clsObjetos.XSDAdmin administradorXsd = new XSDTraductor.clsObjetos.XSDAdmin();
+            if (administradorXsd.Errores.Mensajes.Count > 0)
             {
-                foreach (string strError in esquema.Errores.Mensajes)
+                foreach (string strError in administradorXsd.Errores.Mensajes)
                     _mensajeError = _mensajeError + strError + "\n";
             }
             else
